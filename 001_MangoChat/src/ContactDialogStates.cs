@@ -1,0 +1,8 @@
+namespace MangoChat
+{
+	public enum ContactDialogStates
+	{
+		Maximized = 1,
+		Minimized = 2
+	}
+}

@@ -1,0 +1,8 @@
+namespace MangoChat
+{
+	public enum ContactGroupStates
+	{
+		Collapsed = 0,
+		Expanded = 1
+	}
+}
