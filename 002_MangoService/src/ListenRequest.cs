@@ -19,7 +19,7 @@ namespace MangoService
 		public Dictionary<string, object> Response { get; set; }
 		public AsyncCallback Callback { get; set; }
 
-		public object AsyncState { get { return null; } }
+		public object AsyncState { get; set; }
 		public System.Threading.WaitHandle AsyncWaitHandle { get { throw new NotImplementedException(); } }
 		public bool CompletedSynchronously { get { return false; } }
 		public bool IsCompleted { 

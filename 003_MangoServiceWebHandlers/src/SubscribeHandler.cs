@@ -15,6 +15,7 @@ namespace MangoService.Web.Handlers
 			// event list.
 			context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
 			WebListenRequest request = new WebListenRequest(context, cb);
+			request.AsyncState = extraData;
 			Service.Instance.AddListenRequest(request);
 			return request;
 		}

@@ -1,0 +1,6 @@
+namespace MangoChat
+{
+    public class JavaScriptMinifier
+    {
+    }
+}
