@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Web;
 using MangoChat;
 using MangoService;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -76,6 +79,24 @@ namespace MangoTests
 				Serve(new ResourceRequest("r=MangoChat.Resources.Style.rtl.css&t=1"), "text/css"));
 			Assert.Equal(File.ReadAllBytes(Source("Sounds/Major.mp3")),
 				Serve(new ResourceRequest(new MangoChatConfig().SoundNotificationUrl.Split('?')[1]), "audio/mpeg"));
+		}
+
+		[Fact]
+		public void BundleIsConfigTemplatesAndTheScriptsInOrderGzippedWhenAsked()
+		{
+			string[] scripts = { "jquery-1.7.1.min.js", "jquery-ui-1.8.17.custom.min.js", "jquery.cookie.js",
+				"jquery.dateFormat-1.0.js", "jquery.json-2.3.min.js", "jquery.tmpl.js", "jquery.emoticons.js",
+				"soundmanager2.js", "mangochatclient.js", "mangochatui.js", "mangoclient.js" };
+			string version = Guid.NewGuid().ToString();
+			string text = Encoding.UTF8.GetString(Serve(new ResourceRequest("v=" + version), "application/x-javascript"));
+
+			string config = "\nvar MangoChatConfig = " + JsonConvert.SerializeObject(ChatService.ChatConfig) + ";\n";
+			Assert.StartsWith(config + "\nvar MangoChatTemplates = {\"contacts\":", text);
+			Assert.EndsWith(string.Concat(scripts.Select(name => new StreamReader(typeof(ChatService).Assembly
+				.GetManifestResourceStream("MangoChat.Resources.Scripts." + name)).ReadToEnd())), text);
+
+			var gzip = new GZipStream(new MemoryStream(Serve(new ResourceRequest("v=" + version, "gzip, deflate"), "application/x-javascript")), CompressionMode.Decompress);
+			Assert.Equal(text, new StreamReader(gzip).ReadToEnd());
 		}
 	}
 }

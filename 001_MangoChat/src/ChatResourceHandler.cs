@@ -313,12 +313,12 @@ namespace MangoChat
         }
 
         /// <summary>
-        /// ASP.NET may reuse one instance across requests. The per-request context field is reset
-        /// at the start of every ProcessRequest.
+        /// Not reusable: the context field belongs to one request, and requests served at once by a
+        /// shared instance would write into each other's responses.
         /// </summary>
         public bool IsReusable
         {
-            get { return true; }
+            get { return false; }
         }
 
     }

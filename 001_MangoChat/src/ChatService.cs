@@ -289,7 +289,8 @@ namespace MangoChat
 					}
 					else
 					{
-						req.Response["Events"] = incomingMessages.Where(e => e.PublisherId != req.ClientId || e.Service != ServiceName).ToList();
+						incomingMessages = incomingMessages.Where(e => e.PublisherId != req.ClientId || e.Service != ServiceName).ToList();
+						req.Response["Events"] = incomingMessages;
 					}
 					int dr = 0;
 					if (HttpRuntime.Cache["TrialEvent-" + req.ClientId] == null && Decide(5, out dr))
