@@ -35,7 +35,7 @@ namespace MangoTests
 		/// One long poll through SubscribeHandler, ended as Mono's System.Web ends it: through the
 		/// handler that it hands in as extraData and gets back from AsyncState.
 		/// </summary>
-		public static IAsyncResult Subscribe(HttpContext context)
+		public static void Subscribe(HttpContext context)
 		{
 			var handler = new SubscribeHandler();
 			var done = new ManualResetEventSlim();
@@ -44,7 +44,6 @@ namespace MangoTests
 				throw new TimeoutException(context.Request.Url.Query);
 			Xunit.Assert.Same(handler, result.AsyncState);
 			((IHttpAsyncHandler)result.AsyncState).EndProcessRequest(result);
-			return result;
 		}
 
 		/// <summary>
