@@ -30,14 +30,24 @@ namespace MangoTests
 				Service.Instance.GetClientSubscriptions(alice.UserId).OrderBy(c => c));
 			Assert.Equal(CustomStatuses.Available, ChatService.GetUserCustomStatus(alice.UserId));
 
-			var context = Web.Context("", alice.Session);
+			// A session cookie changed to name another user, or a poll for another user, is refused.
+			string bob = new Browser("bob").UserId;
+			var changed = new HttpCookie(alice.Session.Name, alice.Session.Value.Replace(alice.UserId, bob));
+			foreach (var cookie in new[] { changed, alice.Session })
+				AssertSessionInvalid(Web.Context("c=" + bob + "&t=0&i=0", cookie, alice.Signature));
+
+			var context = Web.Context("", alice.Session, alice.Signature);
 			ChatService.StopUserSession(context);
-			foreach (var name in new[] { "MangoChatSessionCookie", "DialogStates", "ContactGroupState" })
+			foreach (var name in new[] { "MangoChatSessionCookie", "MangoChatSessionSignature", "DialogStates", "ContactGroupState" })
 				Assert.True(context.Response.Cookies[name].Expires < DateTime.Now);
 
-			context = Web.Context("c=" + alice.UserId + "&t=0&i=0");
+			AssertSessionInvalid(Web.Context("c=" + alice.UserId + "&t=0&i=0"));
+		}
+
+		static void AssertSessionInvalid(HttpContext context)
+		{
 			Web.Subscribe(context);
-			Assert.True((bool)JObject.Parse(Web.Output(context))["SessionInvalid"]);
+			Assert.True((bool?)JObject.Parse(Web.Output(context))["SessionInvalid"] ?? false);
 		}
 
 		[Fact]
@@ -143,6 +153,13 @@ namespace MangoTests
 			var removal = Info(Web.Events(users[3].Poll()).Last());
 			Assert.Equal(id(1), (string)removal["RemovedUserId"]);
 			Assert.Equal("a, c, d", (string)removal["MemberUsernames"]);
+
+			// A member the site has no user info for is announced by id.
+			string stranger = "x-" + Guid.NewGuid();
+			users[0].Publish("MangoChatService", "GAD", groupId + "," + stranger);
+			Assert.Equal(stranger, (string)Info(Web.Events(users[3].Poll()).Last())["AddedUsername"]);
+			users[0].Publish("MangoChatService", "GRM", groupId + "," + stranger);
+			Assert.Equal(stranger, (string)Info(Web.Events(users[3].Poll()).Last())["RemovedUsername"]);
 
 			users[0].Publish("Group-" + groupId, "CHT", "{\"GroupId\":\"" + groupId + "\",\"Message\":\"all\"}");
 			foreach (var member in new[] { users[0], users[2], users[3] })

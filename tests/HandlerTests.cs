@@ -28,12 +28,12 @@ namespace MangoTests
 		public void SubscribeWrapsTheAnswerInADottedCallbackOnly()
 		{
 			var bob = new Browser("bob");
-			var context = Web.Context("c=" + bob.UserId + "&t=0&i=0&cb=app.onEvents", bob.Session);
+			var context = Web.Context("c=" + bob.UserId + "&t=0&i=0&cb=app.onEvents", bob.Session, bob.Signature);
 			Web.Subscribe(context);
 			Assert.StartsWith("app.onEvents({", Web.Output(context));
 			Assert.EndsWith("});", Web.Output(context));
 
-			context = Web.Context("c=" + bob.UserId + "&t=0&i=0&cb=alert(1)", bob.Session);
+			context = Web.Context("c=" + bob.UserId + "&t=0&i=0&cb=alert(1)", bob.Session, bob.Signature);
 			Web.Subscribe(context);
 			Assert.Equal(400, context.Response.StatusCode);
 			Assert.Equal("", Web.Output(context));

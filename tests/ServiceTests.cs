@@ -14,6 +14,8 @@ namespace MangoTests
 		{
 			string client = "svc-" + Guid.NewGuid();
 			Service.Instance.Subscribe(client, "chan-" + client);
+			// A request that fails in its callback does not stop the loop serving the others.
+			Service.Instance.AddListenRequest(new ListenRequest { ClientId = client, MaxTimestamp = "0", Callback = r => { throw new InvalidOperationException(); } });
 			var done = new ManualResetEventSlim();
 			var request = new ListenRequest { ClientId = client, MaxTimestamp = "0", Callback = r => done.Set() };
 			Service.Instance.AddListenRequest(request);

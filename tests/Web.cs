@@ -18,10 +18,10 @@ namespace MangoTests
 	/// </summary>
 	static class Web
 	{
-		public static HttpContext Context(string query, HttpCookie cookie = null)
+		public static HttpContext Context(string query, params HttpCookie[] cookies)
 		{
 			var context = new HttpContext(new HttpRequest("", "http://localhost/page", query), new HttpResponse(new StringWriter()));
-			if (cookie != null)
+			foreach (var cookie in cookies)
 				context.Request.Cookies.Add(new HttpCookie(cookie.Name, cookie.Value));
 			return context;
 		}
@@ -87,7 +87,7 @@ namespace MangoTests
 	class Browser
 	{
 		public readonly string UserId;
-		public HttpCookie Session;
+		public HttpCookie Session, Signature;
 		string _mts = "0";
 		int _index;
 
@@ -97,6 +97,7 @@ namespace MangoTests
 			var context = Web.Context("");
 			ChatService.StartUserSession(context, new User { UserId = UserId, Username = name });
 			Session = context.Response.Cookies["MangoChatSessionCookie"];
+			Signature = context.Response.Cookies["MangoChatSessionSignature"];
 		}
 
 		public JObject Load()
@@ -108,10 +109,13 @@ namespace MangoTests
 
 		public JObject Poll()
 		{
-			var context = Web.Context("c=" + UserId + "&t=" + _mts + "&i=" + _index++, Session);
+			var context = Web.Context("c=" + UserId + "&t=" + _mts + "&i=" + _index++, Session, Signature);
 			Web.Subscribe(context);
 			if (context.Response.Cookies.AllKeys.Contains(Session.Name))
+			{
 				Session = context.Response.Cookies[Session.Name];
+				Signature = context.Response.Cookies[Signature.Name];
+			}
 			var answer = JObject.Parse(Web.Output(context));
 			_mts = (string)answer["MTS"] ?? _mts;
 			return answer;
@@ -120,7 +124,7 @@ namespace MangoTests
 		public void Publish(string channel, string tag, string data)
 		{
 			new PublishHandler().ProcessRequest(Web.Context("c=" + channel + "&p=" + UserId + "&t=" + tag
-				+ "&s=MangoChatService&d=" + HttpUtility.UrlEncode(data), Session));
+				+ "&s=MangoChatService&d=" + HttpUtility.UrlEncode(data), Session, Signature));
 		}
 	}
 }

@@ -127,7 +127,7 @@ namespace MangoChat
                     // or end the process from a pool thread.
                     try
                     {
-                        lcRequest.GetResponse();
+                        lcRequest.GetResponse().Close();
                     }
                     catch { }
                 });
@@ -280,25 +280,22 @@ namespace MangoChat
                 // always matches the bytes sent.
                 response.AppendHeader("Content-Encoding", "gzip");
             }
-            else
-            {
-                response.AppendHeader("Content-Encoding", "utf-8");
-            }
+            // Caches keep the plain and the compressed bundle apart.
+            response.AppendHeader("Vary", "Accept-Encoding");
             context.Response.Cache.SetCacheability(HttpCacheability.Public);
             context.Response.Cache.SetExpires(DateTime.Now.Add(CACHE_DURATION));
             context.Response.Cache.SetMaxAge(CACHE_DURATION);
-            response.ContentEncoding = Encoding.Unicode;
+            response.ContentEncoding = Encoding.UTF8;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Flush();
         }
 
         private bool CanGZip(HttpRequest request)
         {
-            // A plain substring test: any header naming gzip or deflate selects the compressed
-            // bundle.
+            // A plain substring test: any header naming gzip selects the compressed bundle.
             string acceptEncoding = request.Headers["Accept-Encoding"];
             if (!string.IsNullOrEmpty(acceptEncoding) &&
-                 (acceptEncoding.Contains("gzip") || acceptEncoding.Contains("deflate")))
+                 acceptEncoding.Contains("gzip"))
                 return true;
             return false;
         }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 
 using MangoService.Web.Handlers;
 using Newtonsoft.Json;
 using System.Web;
+using System.Web.Security;
 using MangoService;
 
 namespace MangoChat
@@ -18,6 +20,7 @@ namespace MangoChat
 		const string GroupMemberRemovedTag = "GRM";
 
 		const string MangoChatSessionCookie = "MangoChatSessionCookie";
+		const string SessionSignatureCookie = "MangoChatSessionSignature";
 		const string DialogStatesCookie = "DialogStates";
 		const string ContactGroupStateCookie = "ContactGroupState";
 
@@ -65,7 +68,7 @@ namespace MangoChat
 			}
 			Service.Instance.Set(webRequest.ClientId + "-ActivityTime", DateTime.Now.Ticks.ToString());
 
-			if (sessionCookie == null)
+			if (sessionCookie == null || sessionCookie.SessionUser.UserId != req.ClientId)
 			{
 				req.Response.Add("SessionInvalid", true);
 				return;
@@ -97,6 +100,7 @@ namespace MangoChat
 			}
 
 			sessionCookie.PersistentRequestId = (Convert.ToInt64(sessionCookie.PersistentRequestId) + 1).ToString();
+			SetSessionCookie(webRequest.Context, sessionCookie);
 		}
 		
 
@@ -470,9 +474,28 @@ namespace MangoChat
 
 			if (context.Request.Cookies[name] != null)
 			{
-				return JsonConvert.DeserializeObject<SessionCookie>(HttpUtility.UrlDecode(context.Request.Cookies[name].Value.ToString()));
+				string value = HttpUtility.UrlDecode(context.Request.Cookies[name].Value.ToString());
+				if (!IsSigned(context, value)) return null;
+				return JsonConvert.DeserializeObject<SessionCookie>(value);
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// The signature cookie holds the session cookie's value protected with the machine key, so
+		/// a session cookie the client changed or made up is refused.
+		/// </summary>
+		private static bool IsSigned(HttpContext context, string value)
+		{
+			HttpCookie signature = context.Request.Cookies[SessionSignatureCookie];
+			try
+			{
+				return signature != null && value == Encoding.UTF8.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(signature.Value), MangoChatSessionCookie));
+			}
+			catch (Exception)
+			{
+				return false;
+			}
 		}
 
 		private static void SetSessionCookie(HttpContext context, SessionCookie sessionCookie)
@@ -486,8 +509,13 @@ namespace MangoChat
 			}
 			cookie = new HttpCookie(MangoChatSessionCookie);
 			cookie.Expires = DateTime.Now.AddYears(1);
-			cookie.Value = HttpUtility.UrlEncode(JsonConvert.SerializeObject(sessionCookie));
+			string value = JsonConvert.SerializeObject(sessionCookie);
+			cookie.Value = HttpUtility.UrlEncode(value);
 			context.Response.Cookies.Add(cookie);
+
+			HttpCookie signature = new HttpCookie(SessionSignatureCookie, HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(value), MangoChatSessionCookie)));
+			signature.Expires = cookie.Expires;
+			context.Response.Cookies.Set(signature);
 		}
 
 
@@ -515,6 +543,7 @@ namespace MangoChat
 		private static void RemoveSessionCookies(HttpContext context)
 		{
 			RemoveCookie(context, MangoChatSessionCookie);
+			RemoveCookie(context, SessionSignatureCookie);
 			RemoveCookie(context, DialogStatesCookie);
 			RemoveCookie(context, ContactGroupStateCookie);
 		}
@@ -614,7 +643,7 @@ namespace MangoChat
 				User userInfo = GetUserInfo(userId);
 				eventInfo.Add("GroupId", groupId);
 				eventInfo.Add("RemovedUserId", userId);
-				eventInfo.Add("RemovedUsername", userInfo.Username);
+				eventInfo.Add("RemovedUsername", userInfo == null ? userId : userInfo.Username);
 				eventInfo.Add("MemberUsernames", memberUsernames);
 
 				addEvent.ExtraInfo = JsonConvert.SerializeObject(eventInfo);
@@ -651,7 +680,7 @@ namespace MangoChat
 				User userInfo = GetUserInfo(userId);
 				eventInfo.Add("GroupId", groupId);
 				eventInfo.Add("AddedUserId", userId);
-				eventInfo.Add("AddedUsername", userInfo.Username);
+				eventInfo.Add("AddedUsername", userInfo == null ? userId : userInfo.Username);
 				eventInfo.Add("MemberUsernames", memberUsernames);
 
 				addEvent.ExtraInfo = JsonConvert.SerializeObject(eventInfo);

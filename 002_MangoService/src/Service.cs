@@ -13,10 +13,11 @@ namespace MangoService
 		private Thread _pollingThread;
 
 		private static Service _singleton;
+		private static readonly object _singletonLock = new object();
 
 		public IStorageProvider Storage { get; set; }
 
-		public static Service Instance { get { if (_singleton == null) { _singleton = new Service(); } return _singleton; } }
+		public static Service Instance { get { lock (_singletonLock) { if (_singleton == null) { _singleton = new Service(); } } return _singleton; } }
 		
 		// Called immediately after a new Request is received
 		public event Action<ListenRequest> OnRequestReceived;
@@ -93,45 +94,55 @@ namespace MangoService
 
 				foreach (var request in requests)
 				{
-					// Get all events for the client that are more recent than MaxTimestamp
-					var events = Storage.GetPendingEvents(request.ClientId, ParseTimestamp(request.MaxTimestamp));
-
-					if (events != null && events.Count > 0)
+					try
 					{
-						// Add this list of events to the request
-						if (!request.Response.ContainsKey("Events"))
-							request.Response.Add("Events", events);
-						else
-							request.Response["Events"] = events;
+						// Get all events for the client that are more recent than MaxTimestamp
+						var events = Storage.GetPendingEvents(request.ClientId, ParseTimestamp(request.MaxTimestamp));
 
-						// Adjust the timestamp in the request to remove previously served events
-						string mts = events.Count > 0 ? events.Max(e => e.Timestamp) : request.MaxTimestamp;
-						if (!request.Response.ContainsKey("MTS"))
-							request.Response.Add("MTS", mts.ToString());
-						else
-							request.Response["MTS"] = mts.ToString();
-					}
-
-					if (request.IsCompleted || request.IsTimedOut || request.ForceFlush)
-					{
-						if (OnRequestComplete != null)
+						if (events != null && events.Count > 0)
 						{
-							// A handler may clear ForceFlush and strip events; if nothing then
-							// still completes the request, it stays pending for the next pass.
-							OnRequestComplete(request);
+							// Add this list of events to the request
+							if (!request.Response.ContainsKey("Events"))
+								request.Response.Add("Events", events);
+							else
+								request.Response["Events"] = events;
 
-							if (!request.IsCompleted && !request.IsTimedOut && !request.ForceFlush)
-								continue;
+							// Adjust the timestamp in the request to remove previously served events
+							string mts = events.Count > 0 ? events.Max(e => e.Timestamp) : request.MaxTimestamp;
+							if (!request.Response.ContainsKey("MTS"))
+								request.Response.Add("MTS", mts.ToString());
+							else
+								request.Response["MTS"] = mts.ToString();
 						}
 
-						if (request.Callback != null)
-							request.Callback(request);
+						if (request.IsCompleted || request.IsTimedOut || request.ForceFlush)
+						{
+							if (OnRequestComplete != null)
+							{
+								// A handler may clear ForceFlush and strip events; if nothing then
+								// still completes the request, it stays pending for the next pass.
+								OnRequestComplete(request);
+
+								if (!request.IsCompleted && !request.IsTimedOut && !request.ForceFlush)
+									continue;
+							}
+
+							if (request.Callback != null)
+								request.Callback(request);
 
 
+							lock (_requestsLock)
+							{
+								_requests.Remove(request);
+							}
+						}
+					}
+					catch (Exception)
+					{
+						// A request that fails is dropped, so it neither ends this thread nor fails
+						// again on every pass.
 						lock (_requestsLock)
 						{
-							// Removed only after the callback, so a throwing callback ends the
-							// loop with the request still listed.
 							_requests.Remove(request);
 						}
 					}
