@@ -124,7 +124,7 @@ namespace MangoTests
 		public void Publish(string channel, string tag, string data)
 		{
 			new PublishHandler().ProcessRequest(Web.Context("c=" + channel + "&p=" + UserId + "&t=" + tag
-				+ "&s=MangoChatService&d=" + HttpUtility.UrlEncode(data), Session, Signature));
+				+ "&s=MangoChatService&d=" + HttpUtility.UrlEncode(data)));
 		}
 	}
 }
