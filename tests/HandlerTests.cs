@@ -67,7 +67,7 @@ namespace MangoTests
 
 		static string Source(string path)
 		{
-			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_MangoChat/Resources", path);
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../MangoChat/Resources", path);
 		}
 
 		[Fact]
