@@ -4,8 +4,6 @@ using System.Web;
 using System.Threading;
 using System.Text;
 using System.Reflection;
-using MangoChat;
-using MangoService;
 using System.IO;
 using System.Net;
 using Newtonsoft.Json;
@@ -68,9 +66,9 @@ namespace MangoChat
         {
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
-                byte[] bArray = new byte[stream.Length];
-                stream.Read(bArray, 0, (int)stream.Length);
-                return bArray;
+                byte[] bytes = new byte[stream.Length];
+                stream.Read(bytes, 0, (int)stream.Length);
+                return bytes;
             }
         }
 
@@ -118,7 +116,7 @@ namespace MangoChat
 
                 // The request is built on the request thread, where HttpContext.Current is
                 // available. The pool thread only sends it.
-                HttpWebRequest lcRequest = (HttpWebRequest)HttpWebRequest.Create(
+                HttpWebRequest updateRequest = (HttpWebRequest)HttpWebRequest.Create(
                     "http://www.chatvendor.example/checkforupdates.ashx?a=" + url + "&v=" + version + "&t=" + product);
 
                 ThreadPool.QueueUserWorkItem(r =>
@@ -127,7 +125,7 @@ namespace MangoChat
                     // or end the process from a pool thread.
                     try
                     {
-                        lcRequest.GetResponse().Close();
+                        updateRequest.GetResponse().Close();
                     }
                     catch { }
                 });
@@ -146,7 +144,7 @@ namespace MangoChat
             HttpRequest request = context.Request;
 
             // Any non-empty "r" selects resource mode, and "v" and compression are then ignored.
-            if (String.IsNullOrEmpty(request["r"]) == false)
+            if (!String.IsNullOrEmpty(request["r"]))
             {
                 WriteResource();
                 return;
@@ -166,12 +164,10 @@ namespace MangoChat
             // 8092 is only the starting capacity; the stream grows as needed.
             using (MemoryStream originalStream = new MemoryStream(8092))
             {
-                // The gzip stream must be closed by the using below before ToArray, or its
-                // buffered data and trailer are missing. Closing it also closes originalStream,
-                // and ToArray still works on a closed MemoryStream.
-                Stream writer = (canGZip) ? (Stream)new System.IO.Compression.GZipStream(originalStream, System.IO.Compression.CompressionMode.Compress) : originalStream;
-
-                using (Stream ostream = writer)
+                // The gzip stream must be closed by this using before ToArray, or its buffered
+                // data and trailer are missing. Closing it also closes originalStream, and ToArray
+                // still works on a closed MemoryStream.
+                using (Stream ostream = canGZip ? (Stream)new System.IO.Compression.GZipStream(originalStream, System.IO.Compression.CompressionMode.Compress) : originalStream)
                 {
                     //JavaScript file path order
                     string[] paths ={
@@ -215,8 +211,6 @@ namespace MangoChat
 
                     var logic = sb.ToString();
 
-                    JavaScriptMinifier minifier = new JavaScriptMinifier();
-
                     // Encoding.UTF8.GetBytes writes no byte order mark.
                     byte[] bytes = Encoding.UTF8.GetBytes(logic);
                     ostream.Write(bytes, 0, bytes.Length);
@@ -245,22 +239,21 @@ namespace MangoChat
         {
             var allTemplates = GetResourceContents("MangoChat.Resources.Templates.Templates.txt").Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries);
 
-            var obj = new Dictionary<string, string>();
+            var templates = new Dictionary<string, string>();
 
             foreach (var templateString in allTemplates)
             {
                 var idAndTemplate = templateString.Split(new string[] { "----" }, StringSplitOptions.RemoveEmptyEntries);
-                obj.Add(idAndTemplate[0].Trim(), idAndTemplate[1].Trim());
+                templates.Add(idAndTemplate[0].Trim(), idAndTemplate[1].Trim());
             }
 
-            return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
+            return JsonConvert.SerializeObject(templates);
         }
 
         private bool WriteFromCache(string version, bool isCompressed)
         {
             // Anything other than a non-empty byte array counts as a miss and leads to a rebuild.
-            object o = context.Cache[GetCacheKey(version, isCompressed)];
-            byte[] data = o as byte[];
+            byte[] data = context.Cache[GetCacheKey(version, isCompressed)] as byte[];
             if (data == null || data.Length == 0)
             {
                 return false;

@@ -1,6 +1,0 @@
-namespace MangoChat
-{
-    public class JavaScriptMinifier
-    {
-    }
-}
