@@ -221,8 +221,8 @@ namespace MangoChat
 							break;
 						case GroupMemberRemovedTag:
 						{
-							string[] groupAddition = message.ExtraInfo.Split(',');
-							RemoveUserFromGroup(groupAddition[0], groupAddition[1]);
+							string[] groupRemoval = message.ExtraInfo.Split(',');
+							RemoveUserFromGroup(groupRemoval[0], groupRemoval[1]);
 						}
 							break;
 					}
@@ -454,14 +454,14 @@ namespace MangoChat
 		}
 		private static string GetGroupId(string msgInfo)
 		{
-			var chatSessionInfo = new
+			var groupEventInfo = new
 			{
 				GroupId = String.Empty
 			};
 
-			var sessionInfo = JsonConvert.DeserializeAnonymousType(msgInfo, chatSessionInfo);
+			var eventInfo = JsonConvert.DeserializeAnonymousType(msgInfo, groupEventInfo);
 
-			return sessionInfo.GroupId;
+			return eventInfo.GroupId;
 		}
 
 		public static SessionCookie GetSessionCookie(HttpContext context)
@@ -474,7 +474,7 @@ namespace MangoChat
 
 			if (context.Request.Cookies[name] != null)
 			{
-				string value = HttpUtility.UrlDecode(context.Request.Cookies[name].Value.ToString());
+				string value = HttpUtility.UrlDecode(context.Request.Cookies[name].Value);
 				if (!IsSigned(context, value)) return null;
 				return JsonConvert.DeserializeObject<SessionCookie>(value);
 			}
@@ -521,7 +521,7 @@ namespace MangoChat
 
 		private static void RemoveCookie(HttpContext context, string cookieName)
 		{
-			if ((from name in context.Items.Keys.OfType<string>() where name == cookieName select name).Contains(cookieName))
+			if (context.Items.Contains(cookieName))
 			{
 				context.Items.Remove(cookieName);
 			}
@@ -632,12 +632,12 @@ namespace MangoChat
 
 			foreach (string memberId in groupInfo.MemberUserIds)
 			{
-				Event addEvent = new Event();
-				addEvent.Channel = "Incoming-" + memberId;
-				addEvent.PublisherId = "GRP-" + groupId;
-				addEvent.Service = ServiceName;
-				addEvent.Tag = "GAN";
-				addEvent.Time = DateTime.Now;
+				Event removeEvent = new Event();
+				removeEvent.Channel = "Incoming-" + memberId;
+				removeEvent.PublisherId = "GRP-" + groupId;
+				removeEvent.Service = ServiceName;
+				removeEvent.Tag = "GAN";
+				removeEvent.Time = DateTime.Now;
 				var eventInfo = new Dictionary<string, string>();
 
 				User userInfo = GetUserInfo(userId);
@@ -646,9 +646,9 @@ namespace MangoChat
 				eventInfo.Add("RemovedUsername", userInfo == null ? userId : userInfo.Username);
 				eventInfo.Add("MemberUsernames", memberUsernames);
 
-				addEvent.ExtraInfo = JsonConvert.SerializeObject(eventInfo);
+				removeEvent.ExtraInfo = JsonConvert.SerializeObject(eventInfo);
 
-				Service.Instance.PublishMessage(addEvent);
+				Service.Instance.PublishMessage(removeEvent);
 			}
 
 		}
