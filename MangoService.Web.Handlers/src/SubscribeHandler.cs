@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json;
@@ -24,7 +23,7 @@ namespace MangoService.Web.Handlers
 		{
 			WebListenRequest request = result as WebListenRequest;
 			// Nothing is written when the request ended without a response object.
-			if (request == null || (Dictionary<string, object>) request.Response == null)
+			if (request == null || request.Response == null)
 			{
 				return;
 			}

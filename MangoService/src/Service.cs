@@ -108,11 +108,11 @@ namespace MangoService
 								request.Response["Events"] = events;
 
 							// Adjust the timestamp in the request to remove previously served events
-							string mts = events.Count > 0 ? events.Max(e => e.Timestamp) : request.MaxTimestamp;
+							string mts = events.Max(e => e.Timestamp);
 							if (!request.Response.ContainsKey("MTS"))
-								request.Response.Add("MTS", mts.ToString());
+								request.Response.Add("MTS", mts);
 							else
-								request.Response["MTS"] = mts.ToString();
+								request.Response["MTS"] = mts;
 						}
 
 						if (request.IsCompleted || request.IsTimedOut || request.ForceFlush)
